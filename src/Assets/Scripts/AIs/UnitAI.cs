@@ -68,6 +68,7 @@ public class UnitAI : MonoBehaviour
         Agent = GetComponent<NavMeshAgent>();
         Obstacle = GetComponent<NavMeshObstacle>();
         Weapon = GetComponentInChildren<HWRWeaponSystem.WeaponLauncher>();
+        HealthBar = GetComponentInChildren<EnergyBar>();
 
         MaxHealth = UnitData.UnitAttributes.Health;
         CurrentHealth = UnitData.UnitAttributes.Health;
