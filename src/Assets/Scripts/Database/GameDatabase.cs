@@ -62,7 +62,7 @@ public class CreepAttributesData
 public static class GameDatabase
 {
     [Serializable]
-    class DatabaseData
+    public class DatabaseData
     {
         public List<UnitsDB> Units;
         public CreepAttributesData[] Creeps;
