@@ -151,6 +151,14 @@ public class JobTests
         Assert.Equal(unit.UnitData.UnitAttributes.AmmoSize * unit.CurrentDamage, damage);
         Scene.Wait(0.1f);
         Assert.Equal(unit.UnitData.UnitAttributes.AmmoSize, unit.CurrentAmmoSize);
+        CreepAI killed = unit.TargetAI;
+        killed.ApplyDamage(1000);
+        Scene.Wait(0.2f);
+        Assert.False(unit.TargetAI.IsAIDead());
+        foreach (CreepAI creep in Object.FindObjectsOfType<CreepAI>())
+            creep.ApplyDamage(1000);
+        Scene.Wait(0.2f);
+        Assert.Null(unit.Target);
     }
 
     [Fact]

@@ -340,6 +340,7 @@ public class UnitAI : MonoBehaviour
         }
         else
         {
+            Target = null;
             ChangeState(UnitStates.Searching);
         }
 
@@ -386,7 +387,7 @@ public class UnitAI : MonoBehaviour
                 float closestDistance = GetUnitRange();
                 for (int ii = 0; ii < targets.Length; ii++)
                 {
-                    if (targets[ii] != null)
+                    if (targets[ii] != null && !targets[ii].GetComponent<CreepAI>().IsAIDead())
                     {
                         float distance = Vector3.Distance(targets[ii].transform.position, transform.position);
                         if (closestDistance > distance)
