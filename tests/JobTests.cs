@@ -149,7 +149,9 @@ public class JobTests
         Assert.Equal(0, unit.CurrentAmmoSize);
         float damage = Object.FindObjectsOfType<CreepAI>().Sum(c => c.CreepAttributes.Health - c.CurrentHealth);
         Assert.Equal(unit.UnitData.UnitAttributes.AmmoSize * unit.CurrentDamage, damage);
-        Scene.Wait(0.1f);
+        Scene.Wait(1);
+        Assert.Equal(0, unit.CurrentAmmoSize);
+        Scene.Wait(1.1f);
         Assert.Equal(unit.UnitData.UnitAttributes.AmmoSize, unit.CurrentAmmoSize);
         CreepAI killed = unit.TargetAI;
         killed.ApplyDamage(1000);

@@ -30,6 +30,7 @@ public class UnitAI : MonoBehaviour
     [Header("Debug")]
     public float CurrentIdleTime;
     public float CurrentAttackTime;
+    public float CurrentReloadingTime;
     public float DeathDelay;
     public int CurrentAmmoSize;
     public string[] TargetTag = new string[] { "Enemy" };
@@ -350,15 +351,15 @@ public class UnitAI : MonoBehaviour
 
     void Reloading()
     {
-        if (CurrentReloadTime >= UnitData.UnitAttributes.ReloadTime)
+        if (CurrentReloadingTime >= UnitData.UnitAttributes.ReloadTime)
         {
-            CurrentReloadTime = 0;
+            CurrentReloadingTime = 0;
             CurrentAmmoSize = UnitData.UnitAttributes.AmmoSize;
             ChangeState(UnitStates.Attacking);
         }
         else
         {
-            CurrentReloadTime += Time.deltaTime;
+            CurrentReloadingTime += Time.deltaTime;
         }
     }
 
