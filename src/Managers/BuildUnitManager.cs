@@ -130,7 +130,7 @@ public class BuildUnitManager : MonoBehaviour
         UnitUpgradeInfo.Damage.text = unit.CurrentDamage.ToString();
         UnitUpgradeInfo.DamageIncreased.text = (unit.CurrentDamage * GameDatabase.UpgradeMultiplierValue()).ToString();
         UnitUpgradeInfo.Range.text = unit.CurrentRange.ToString() + " m";
-        UnitUpgradeInfo.RangeIncreased.text = ((unit.CurrentRange * GameDatabase.UpgradeMultiplierValue())).ToString()+ " m";
+        UnitUpgradeInfo.RangeIncreased.text = (unit.CurrentRange * GameDatabase.UpgradeMultiplierValue()).ToString()+ " m";
         UnitUpgradeInfo.ReloadTime.text = unit.CurrentReloadTime.ToString("F1")+ " s";
         UnitUpgradeInfo.ReloadTimeIncreased.text = (unit.CurrentReloadTime * (GameDatabase.UpgradeMultiplierValue()/2)).ToString("F1") + " s";
 
