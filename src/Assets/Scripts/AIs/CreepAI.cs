@@ -104,8 +104,8 @@ public class CreepAI : MonoBehaviour
                 break;
 
             case CreepStates.Dead:
-                int rand0 = UnityEngine.Random.Range(1, (CreepAttributes.DeathAnims + 1));
-                Anim.SetTrigger("Dead " + rand0);
+                int rand = UnityEngine.Random.Range(1, (CreepAttributes.DeathAnims + 1));
+                Anim.SetTrigger("Dead " + rand);
                 Audio.PlayOneShot(DeadClips[Random.Range(0, DeadClips.Length)]);
                 WaveManager.Instance.CreepDead();
                 isDead = true;
@@ -272,8 +272,7 @@ public class CreepAI : MonoBehaviour
 
     float DistanceToTarget()
     {
-        float distance = Vector3.Distance(Target.position, Self.position);
-        return distance;
+        return Vector3.Distance(Target.position, Self.position);
     }
 
     float DirectionToTarget()
@@ -281,8 +280,7 @@ public class CreepAI : MonoBehaviour
         Quaternion lookAtRotation = Quaternion.LookRotation(Target.position - Self.position);
         Self.rotation = Quaternion.Lerp(transform.rotation, lookAtRotation, Time.deltaTime * 3f);
         Vector3 lookAtVector = (Target.position - transform.position).normalized;
-        float dot = Vector3.Dot(lookAtVector, transform.forward);
-        return dot;
+        return Vector3.Dot(lookAtVector, transform.forward);
     }
 
     public enum CreepStates

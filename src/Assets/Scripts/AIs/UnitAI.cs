@@ -411,8 +411,7 @@ public class UnitAI : MonoBehaviour
     {
         if(Target != null)
         {
-            float distance = Vector3.Distance(Target.position, Self.position);
-            return distance;
+            return Vector3.Distance(Target.position, Self.position);
         }
 
         return 0;
@@ -428,7 +427,6 @@ public class UnitAI : MonoBehaviour
         Self.rotation = Quaternion.Lerp(transform.rotation, lookAtRotation, Time.deltaTime * 10);
 
         Vector3 lookAtVector = (Target.position - transform.position).normalized;
-        float dot = Vector3.Dot(lookAtVector, transform.forward);
-        return dot;
+        return Vector3.Dot(lookAtVector, transform.forward);
     }
 }
